@@ -2846,7 +2846,13 @@ namespace NetsuiteWebservice
             MemoryStream memoryStreamResponse = new MemoryStream(new UTF8Encoding().GetBytes(resultJsonValue));
             memoryStreamResponse.Position = 0;
 
-            return WebOperationContext.Current.CreateStreamResponse(memoryStreamResponse, ESDWebServiceConstants.ESD_ENDPOINT_CONTENT_TYPE_JSON);
+            Message responseMessage = Message.CreateMessage(MessageVersion.None, null, JsonReaderWriterFactory.CreateJsonReader(memoryStreamResponse.ToArray(), System.Xml.XmlDictionaryReaderQuotas.Max));
+            responseMessage.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            HttpResponseMessageProperty responseMessageProperty = new HttpResponseMessageProperty();
+            responseMessageProperty.Headers.Add(WebOperationContext.Current.OutgoingResponse.Headers);
+            responseMessageProperty.Headers[HttpResponseHeader.ContentType] = ESDWebServiceConstants.ESD_ENDPOINT_CONTENT_TYPE_JSON;
+            responseMessage.Properties.Add(HttpResponseMessageProperty.Name, responseMessageProperty);
+            return responseMessage;
         }
         private static string replaceDataExportMappingHooks(string textValue, int recordsPerPage, int pageNumber, string lastKeyRecordID, string lastKeyRecordID2, string lastKeyRecordID3, string pageIdentifier)
         {

@@ -13,7 +13,7 @@ namespace NetsuiteWebservice
         {
             Console.WriteLine(DateTime.Now.ToString(ESDWebServiceSettings.WEBSERVICE_DATE_LOG_FORMAT) + " Creating ESD Web Service");
 
-            WebServiceHost webService = null;
+            ServiceHost webService = null;
 
             try
             {
@@ -30,7 +30,7 @@ namespace NetsuiteWebservice
                 Type serviceType = typeof(ESDWebServiceController);
                 Type serviceTypeForUI = typeof(ESDWebServiceUIController);
 
-                webService = new WebServiceHost(serviceType, httpUrl);
+                webService = new ServiceHost(serviceType, httpUrl);
 
                 //Add a service endpoint
                 webService.AddServiceEndpoint(typeof(IESDWebServiceEndPoints), getWebserviceBinding(), ESDWebServiceSettings.WEBSERVICE_URL_DIRECTORY).Behaviors.Add(new WebHttpBehavior());

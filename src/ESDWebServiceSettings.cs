@@ -113,6 +113,7 @@ namespace NetsuiteWebservice
                     }
                     dr.Close();
                     dr = null;
+                    sqlite_trans.Commit();
                 }
                 catch (Exception ex)
                 {

@@ -12,7 +12,6 @@ using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.Data.Entity;
 using CommonServiceLocator;
-using Microsoft.Practices.Unity;
 using System.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;

@@ -16,7 +16,6 @@ using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.Data.Entity;
 using CommonServiceLocator;
-using Microsoft.Practices.Unity;
 using System.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
@@ -35,6 +34,7 @@ namespace NetsuiteWebservice {
         /// Get Names and IDs of Price Levels as dictionary, returns all Price Levels on NetSuite sorted by Name and grouped by price level IDs
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/price_levels?contract_price_levels_matcher_regex={contractPriceLevelsMatcherRegex}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getPriceLevels(string contractPriceLevelsMatcherRegex);
 
@@ -42,6 +42,7 @@ namespace NetsuiteWebservice {
         /// Get Names and IDs of Price Levels as dictionary. Returns all price levels as JSON Associative Array sorted by Name and grouped by price level IDs. In addition to Price IDs, the response returns conversionRate as X or empty, unitPrice as numeric value or empty, quantity which is populated when quanity pricing used or empty, currency name as string or empty and isPercent 1 or 0
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/price_level_unit_pricing?contract_price_levels_matcher_regex={contractPriceLevelsMatcherRegex}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getPriceLevelUnitPricing(string contractPriceLevelsMatcherRegex);
 
@@ -49,6 +50,7 @@ namespace NetsuiteWebservice {
         /// Get Quantity Pricing IDs, Item Names and IDs as dictionary, returns all Quantity Pricing Item Summary rows on NetSuite sorted by Name and grouped by item IDs that are multi-dimentional quantity priced items with matrix and advanced matrix child items.
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/price_level_quantity_pricing?contract_price_levels_matcher_regex={contractPriceLevelsMatcherRegex}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getPriceLevelQuantityPricing(string contractPriceLevelsMatcherRegex);
 
@@ -56,6 +58,7 @@ namespace NetsuiteWebservice {
         /// Get Customer Account Price IDs as dictionary, returns one single id as customer account price ID
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/price_customer_account_pricing?contract_price_levels_matcher_regex={contractPriceLevelsMatcherRegex}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getCustomerAccountPrices(string contractPriceLevelsMatcherRegex);
 
@@ -63,6 +66,7 @@ namespace NetsuiteWebservice {
         /// Get Sell Unit IDs and Names as dictionary
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/sell_units", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getSellUnits();
 
@@ -70,6 +74,7 @@ namespace NetsuiteWebservice {
         /// Get Product Sell Units
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/product_sell_units", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getProductSellUnits();
 
@@ -77,6 +82,7 @@ namespace NetsuiteWebservice {
         /// Get Product Categories IDs and names as dictionary of category name by category ID.
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/categories", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getCategories();
 
@@ -110,6 +116,7 @@ namespace NetsuiteWebservice {
         /// </code>
         /// </summary>
         /// <typeparam name="result">JSON</typeparam>
+        [OperationContract]
         [WebGet(UriTemplate = "data/product_combinations", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message getProductCombinations();
 
@@ -118,6 +125,7 @@ namespace NetsuiteWebservice {
         /// response shape is not pinned to Bare; set it explicitly if clients rely on the same
         /// shape as the rest.
         /// </summary>
+        [OperationContract]
         [WebGet(UriTemplate = "data/webservice_status", ResponseFormat = WebMessageFormat.Json)]
         Message getWebserviceStatus();
 
@@ -133,6 +141,7 @@ namespace NetsuiteWebservice {
         /// Returns a raw Stream rather than a Message, so WCF writes the bytes as they are and the
         /// implementation sets the content type for the HTML page.
         /// </summary>
+        [OperationContract]
         [WebGet(UriTemplate = "login", BodyStyle = WebMessageBodyStyle.Bare)]
         System.IO.Stream getUIWebPageLogin();
 
@@ -140,6 +149,7 @@ namespace NetsuiteWebservice {
         /// Shares the "settings" template with saveUISettings below; WCF tells them apart only by
         /// HTTP method, GET here and POST there.
         /// </summary>
+        [OperationContract]
         [WebGet(UriTemplate = "settings", BodyStyle = WebMessageBodyStyle.Bare)]
         System.IO.Stream getUIWebPageSettings();
 
@@ -147,6 +157,7 @@ namespace NetsuiteWebservice {
         /// The body arrives as an unparsed Stream, so the implementation reads and decodes the form
         /// or JSON itself, and nothing limits its size here beyond the binding's limits.
         /// </summary>
+        [OperationContract]
         [WebInvoke(UriTemplate = "settings", Method = "POST",
            BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
         Message saveUISettings(System.IO.Stream requestBody);
@@ -156,10 +167,12 @@ namespace NetsuiteWebservice {
         /// match this template, but the implementation still owns checking which files may be
         /// served.
         /// </summary>
+        [OperationContract]
         [WebGet(UriTemplate = "assets/{fileName}", BodyStyle = WebMessageBodyStyle.Bare)]
         System.IO.Stream getUIAssetFile(string fileName);
 
         // auth service check
+        [OperationContract]
         [WebGet(UriTemplate = "auth", ResponseFormat = WebMessageFormat.Json)]
         Message authenticateUILogin();
     }

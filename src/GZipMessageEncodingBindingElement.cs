@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.Xml;
+
+namespace NetsuiteWebservice
+{
+    /// <summary>
+    /// Wraps a message encoding binding element (the web message encoding) so that replies whose HTTP response
+    /// property carries Content-Encoding gzip are compressed, and gzip-compressed requests are decompressed.
+    /// </summary>
+    public class GZipMessageEncodingBindingElement : MessageEncodingBindingElement, IPolicyExportExtension
+    {
+        private readonly MessageEncodingBindingElement innerBindingElement;
+
+        public GZipMessageEncodingBindingElement(MessageEncodingBindingElement messageEncoderBindingElement)
+        {
+            innerBindingElement = messageEncoderBindingElement;
+        }
+
+        public override MessageVersion MessageVersion
+        {
+            get { return innerBindingElement.MessageVersion; }
+            set { innerBindingElement.MessageVersion = value; }
+        }
+
+        public override MessageEncoderFactory CreateMessageEncoderFactory()
+        {
+            return new GZipMessageEncoderFactory(innerBindingElement.CreateMessageEncoderFactory());
+        }
+
+        public override BindingElement Clone()
+        {
+            return new GZipMessageEncodingBindingElement((MessageEncodingBindingElement)innerBindingElement.Clone());
+        }
+
+        public override T GetProperty<T>(BindingContext context)
+        {
+            return innerBindingElement.GetProperty<T>(context) ?? base.GetProperty<T>(context);
+        }
+
+        public override IChannelFactory<TChannel> BuildChannelFactory<TChannel>(BindingContext context)
+        {
+            context.BindingParameters.Add(this);
+            return context.BuildInnerChannelFactory<TChannel>();
+        }
+
+        public override IChannelListener<TChannel> BuildChannelListener<TChannel>(BindingContext context)
+        {
+            context.BindingParameters.Add(this);
+            return context.BuildInnerChannelListener<TChannel>();
+        }
+
+        public override bool CanBuildChannelListener<TChannel>(BindingContext context)
+        {
+            context.BindingParameters.Add(this);
+            return context.CanBuildInnerChannelListener<TChannel>();
+        }
+
+        void IPolicyExportExtension.ExportPolicy(MetadataExporter exporter, PolicyConversionContext policyContext)
+        {
+            XmlDocument policyDocument = new XmlDocument();
+            policyContext.GetBindingAssertions().Add(policyDocument.CreateElement(GZipMessageEncodingPolicyConstants.GZipEncodingPrefix, GZipMessageEncodingPolicyConstants.GZipEncodingName, GZipMessageEncodingPolicyConstants.GZipEncodingNamespace));
+        }
+    }
+
+    public class GZipMessageEncoderFactory : MessageEncoderFactory
+    {
+        private readonly MessageEncoder gzipEncoder;
+
+        public GZipMessageEncoderFactory(MessageEncoderFactory innerFactory)
+        {
+            gzipEncoder = new GZipMessageEncoder(innerFactory.Encoder);
+        }
+
+        public override MessageEncoder Encoder
+        {
+            get { return gzipEncoder; }
+        }
+
+        public override MessageVersion MessageVersion
+        {
+            get { return gzipEncoder.MessageVersion; }
+        }
+    }
+
+    /// <summary>
+    /// Hands every message to the inner encoder's Stream overloads (the only ones Mono's web message encoder has),
+    /// through a GZip stream where the message is compressed.
+    /// </summary>
+    public class GZipMessageEncoder : MessageEncoder
+    {
+        private readonly MessageEncoder innerEncoder;
+
+        public GZipMessageEncoder(MessageEncoder messageEncoder)
+        {
+            innerEncoder = messageEncoder;
+        }
+
+        public override string ContentType
+        {
+            get { return innerEncoder.ContentType; }
+        }
+
+        public override string MediaType
+        {
+            get { return innerEncoder.MediaType; }
+        }
+
+        public override MessageVersion MessageVersion
+        {
+            get { return innerEncoder.MessageVersion; }
+        }
+
+        public override bool IsContentTypeSupported(string contentType)
+        {
+            return innerEncoder.IsContentTypeSupported(contentType);
+        }
+
+        public override T GetProperty<T>()
+        {
+            return innerEncoder.GetProperty<T>();
+        }
+
+        public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
+        {
+            MemoryStream messageStream = new MemoryStream();
+            stream.CopyTo(messageStream);
+            messageStream.Position = 0;
+
+            // A request is decompressed only when it starts with the GZip magic bytes
+            byte[] messageBytes = messageStream.GetBuffer();
+            if (messageStream.Length > 2 && messageBytes[0] == 0x1f && messageBytes[1] == 0x8b)
+            {
+                MemoryStream decompressedStream = new MemoryStream();
+                using (GZipStream gzipStream = new GZipStream(messageStream, CompressionMode.Decompress))
+                {
+                    gzipStream.CopyTo(decompressedStream);
+                }
+                decompressedStream.Position = 0;
+                messageStream = decompressedStream;
+            }
+
+            return innerEncoder.ReadMessage(messageStream, maxSizeOfHeaders, contentType);
+        }
+
+        public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType)
+        {
+            MemoryStream messageStream = new MemoryStream(buffer.Array, buffer.Offset, buffer.Count, false);
+            Message message = ReadMessage(messageStream, int.MaxValue, contentType);
+            bufferManager.ReturnBuffer(buffer.Array);
+            return message;
+        }
+
+        public override void WriteMessage(Message message, Stream stream)
+        {
+            object responseProperty;
+            if (message.Properties.TryGetValue(HttpResponseMessageProperty.Name, out responseProperty) && ((HttpResponseMessageProperty)responseProperty).Headers[HttpResponseHeader.ContentEncoding] == ESDWebServiceConstants.ESD_ENDPOINT_RESPONSE_COMPRESSION_GZIP)
+            {
+                using (GZipStream gzipStream = new GZipStream(stream, CompressionMode.Compress, true))
+                {
+                    innerEncoder.WriteMessage(message, gzipStream);
+                }
+            }
+            else
+            {
+                innerEncoder.WriteMessage(message, stream);
+            }
+        }
+
+        public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset)
+        {
+            MemoryStream messageStream = new MemoryStream();
+            WriteMessage(message, messageStream);
+
+            byte[] messageBuffer = bufferManager.TakeBuffer(messageOffset + (int)messageStream.Length);
+            Array.Copy(messageStream.GetBuffer(), 0, messageBuffer, messageOffset, (int)messageStream.Length);
+            return new ArraySegment<byte>(messageBuffer, messageOffset, (int)messageStream.Length);
+        }
+    }
+}
