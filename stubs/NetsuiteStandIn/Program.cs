@@ -101,8 +101,7 @@ namespace NetsuiteStandIn
                     return new XElement(platformMsgs + "getCustomizationIdResponse", new XAttribute("xmlns", platformMsgs.NamespaceName),
                         new XElement(platformCore + "getCustomizationIdResult", status(), new XElement(platformCore + "totalRecords", customFields.Count()),
                             new XElement(platformCore + "customizationRefList", customFields.Select(customField => new XElement(platformCore + "customizationRef",
-                                new XAttribute("internalId", value(customField["internalId"])), new XAttribute("scriptId", value(customField["scriptId"])), new XAttribute("type", "itemCustomField"),
-                                new XElement(platformCore + "name", value(customField["name"])))))));
+                                new XAttribute("internalId", value(customField["internalId"])), new XElement(platformCore + "name", value(customField["name"])))))));
                 case "getList":
                     return new XElement(platformMsgs + "getListResponse", new XAttribute("xmlns", platformMsgs.NamespaceName),
                         new XElement(platformMsgs + "readResponseList", status(), operation.Elements().Select(baseRef => new XElement(platformMsgs + "readResponse", status(),
@@ -170,7 +169,7 @@ namespace NetsuiteStandIn
                     throw new Exception("The search " + searchType + " is not supported.");
             }
 
-            string searchId = "WEBSERVICES_" + data["account"] + "_" + (searches.Count + 1) + "_" + Guid.NewGuid().ToString("N");
+            string searchId = "WEBSERVICES_" + data["account"] + "_" + Guid.NewGuid().ToString("N");
             searches[searchId] = new Tuple<List<XElement>, int>(results, pageSize);
             return searchId;
         }
