@@ -157,6 +157,12 @@ namespace NetsuiteWebservice
 
         public override void WriteMessage(Message message, Stream stream)
         {
+            // Mono's web message encoder throws on a fault message, on a pool thread that ends the process: the transport answers a fault with HTTP status 500
+            if (message.IsFault)
+            {
+                return;
+            }
+
             object responseProperty;
             if (message.Properties.TryGetValue(HttpResponseMessageProperty.Name, out responseProperty) && ((HttpResponseMessageProperty)responseProperty).Headers[HttpResponseHeader.ContentEncoding] == ESDWebServiceConstants.ESD_ENDPOINT_RESPONSE_COMPRESSION_GZIP)
             {

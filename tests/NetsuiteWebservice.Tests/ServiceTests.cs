@@ -176,7 +176,7 @@ namespace NetsuiteWebservice.Tests
             return (decimal)record(data["unitsTypes"].SelectMany(unitsType => unitsType["uomList"]), "internalId", unitID)["conversionRate"];
         }
 
-        private HttpResponseMessage send(HttpMethod method, string path, Dictionary<string, string> headers, string body = null)
+        private HttpResponseMessage send(HttpMethod method, string path, Dictionary<string, string> headers, string body = null, string contentType = "application/x-www-form-urlencoded")
         {
             HttpRequestMessage request = new HttpRequestMessage(method, "http://localhost:" + port + "/" + path);
             foreach (KeyValuePair<string, string> header in headers)
@@ -185,7 +185,7 @@ namespace NetsuiteWebservice.Tests
             }
             if (body != null)
             {
-                request.Content = new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded");
+                request.Content = new StringContent(body, Encoding.UTF8, contentType);
             }
             using (HttpClient client = new HttpClient())
             {
@@ -279,6 +279,16 @@ namespace NetsuiteWebservice.Tests
             Assert.Equal("A2", readSetting("WebServiceNetsuiteAccount"));
             Assert.Equal("NZD", readSetting("SystemCurrencyCode"));
             Assert.Equal("newSecret", readSetting("WebServicePass"));
+        }
+
+        [Fact]
+        public void AFaultAnswersAnErrorStatusAndTheServiceGoesOn()
+        {
+            startService("N");
+
+            // A JSON body can't be bound to the settings page's Stream parameter, so WCF answers a fault
+            Assert.Equal(HttpStatusCode.InternalServerError, send(HttpMethod.Post, "ui/settings", noHeaders(), "{\"userName\":\"x\"}", "application/json").StatusCode);
+            Assert.Equal(1, (int)getJson(HttpMethod.Get, "esd/data/webservice_status", noHeaders())["resultStatus"]);
         }
 
         [Fact]
