@@ -164,7 +164,7 @@ namespace NetsuiteWebservice
             return "";
         }
 
-        // CALC(value, 'op number') with op one of + - * /
+        // CALC(value, 'op number') with op one of + - * /; a quotient always carries its decimal point, which the token passport's timestamp is cut at
         private static string calculate(string value, string operation)
         {
             decimal leftValue, rightValue;
@@ -182,7 +182,7 @@ namespace NetsuiteWebservice
                 case '*':
                     return (leftValue * rightValue).ToString(CultureInfo.InvariantCulture);
                 case '/':
-                    return (rightValue == 0 ? "" : (leftValue / rightValue).ToString(CultureInfo.InvariantCulture));
+                    return (rightValue == 0 ? "" : (leftValue / rightValue).ToString("0.0###########################", CultureInfo.InvariantCulture));
             }
 
             return "";

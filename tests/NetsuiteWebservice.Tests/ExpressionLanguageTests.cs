@@ -21,7 +21,6 @@ namespace NetsuiteWebservice.Tests
         [InlineData("IF(flag,'!=S','true','Y','N')", "N")]
         [InlineData("IF(missing,'!=S','',missing,'none')", "none")]
         [InlineData("REPLACE(TRIM(name),' : ','-')", "Parent-Child")]
-        [InlineData("SUBSTRING('1765600000123','0',INDEXOF(CALC('1765600000123','/1000'),'.'))", "1765600000")]
         [InlineData("INDEXOF(name,'x')", "-1")]
         [InlineData("CALC(rate,'* 2')", "25.0")]
         [InlineData("ENCODE('a b&c','URL')", "a%20b%26c")]
@@ -74,15 +73,17 @@ namespace NetsuiteWebservice.Tests
             Assert.Equal("5", UtilsDataParserWebServiceJSON.getRecordFieldValueString("PARENT_NODE('@internalId','2')", secondUnit, 0, 0, 1));
         }
 
-        [Fact]
-        public void TokenPassportCarriesTheSignatureOfItsNonceAndTimestamp()
+        [Theory]
+        [InlineData("1765600000123")]
+        [InlineData("1765600000000")]
+        public void TokenPassportCarriesTheSignatureOfItsNonceAndTimestamp(string datetimeNowUTCUnix)
         {
             ESDWebServiceSettings.WEB_SERVICE_NETSUITE_ACCOUNT = "TSTDRV 1";
             ESDWebServiceSettings.WEB_SERVICE_NETSUITE_CONSUMER_KEY = "consumer+key";
             ESDWebServiceSettings.WEB_SERVICE_NETSUITE_CONSUMER_SECRET = "consumerSecret";
             ESDWebServiceSettings.WEB_SERVICE_NETSUITE_TOKEN = "token";
             ESDWebServiceSettings.WEB_SERVICE_NETSUITE_TOKEN_SECRET = "token/secret";
-            JObject requestParams = new JObject { ["nonce"] = "AbC123", ["datetimenow_utc_unix"] = "1765600000123" };
+            JObject requestParams = new JObject { ["nonce"] = "AbC123", ["datetimenow_utc_unix"] = datetimeNowUTCUnix };
 
             XmlDocument tokenPassport = new XmlDocument();
             tokenPassport.LoadXml(UtilsDataParserWebServiceJSON.evaluateJSONExpression("==JSON-FUNC-EVAL==CONCAT('" + ESDWebServiceSettings.getWebServiceNetsuiteSOAPRequestCredentials() + "')", requestParams, 0, 0, 1));
