@@ -97,7 +97,7 @@ namespace NetsuiteStandIn
                 case "searchMoreWithId":
                     return searchResponse("searchMoreWithIdResponse", text(operation, "searchId", ""), int.Parse(text(operation, "pageIndex", "1")));
                 case "getCustomizationId":
-                    IEnumerable<JObject> customFields = records(child(operation, "customizationType").Attribute("getCustomizationType").Value + "s").Where(customField => text(operation, "includeInactives", "false") == "true" || !(bool)customField["isInactive"]);
+                    IEnumerable<JObject> customFields = records(child(operation, "customizationType").Attribute("getCustomizationType").Value + "s").Where(customField => text(operation, "includeInactives", "false") == "true" || !(bool)(customField["isInactive"] ?? false));
                     return new XElement(platformMsgs + "getCustomizationIdResponse", new XAttribute("xmlns", platformMsgs.NamespaceName),
                         new XElement(platformCore + "getCustomizationIdResult", status(), new XElement(platformCore + "totalRecords", customFields.Count()),
                             new XElement(platformCore + "customizationRefList", customFields.Select(customField => new XElement(platformCore + "customizationRef",
@@ -107,8 +107,8 @@ namespace NetsuiteStandIn
                         new XElement(platformMsgs + "readResponseList", status(), operation.Elements().Select(baseRef => new XElement(platformMsgs + "readResponse", status(),
                             records((string)baseRef.Attribute("type") + "s").Where(customField => (string)customField["internalId"] == (string)baseRef.Attribute("internalId")).Select(customField =>
                                 new XElement(platformMsgs + "record", new XAttribute("internalId", value(customField["internalId"])), new XAttribute(xsi + "type", "setupCustom:ItemCustomField"),
-                                    new XElement(setupCustom + "label", value(customField["name"])), new XElement(setupCustom + "itemMatrix", value(customField["itemMatrix"])),
-                                    new XElement(setupCustom + "selectRecordType", new XAttribute("internalId", value(customField["selectRecordType"])))))))));
+                                    new XElement(setupCustom + "label", value(customField["name"])), fields(setupCustom, customField, "itemMatrix"),
+                                    customField["selectRecordType"] == null ? null : new XElement(setupCustom + "selectRecordType", new XAttribute("internalId", value(customField["selectRecordType"])))))))));
             }
             throw new Exception("The operation " + operation.Name.LocalName + " is not supported.");
         }

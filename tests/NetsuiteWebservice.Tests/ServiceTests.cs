@@ -451,7 +451,7 @@ namespace NetsuiteWebservice.Tests
         {
             JObject data = sampleData();
             startServiceWithStandIn(data);
-            JObject[] matrixFields = data["itemCustomFields"].Cast<JObject>().Where(customField => (bool)customField["itemMatrix"]).ToArray();
+            JObject[] matrixFields = data["itemCustomFields"].Cast<JObject>().Where(customField => (bool?)customField["itemMatrix"] == true).ToArray();
             string profileID = String.Concat(matrixFields.Select(customField => (string)customField["internalId"] + "-"));
             JObject colours = record(data["customLists"], "internalId", (string)matrixFields[0]["selectRecordType"]);
             JObject child = record(data["items"], "itemId", "TSHIRT-BLUE-M");
