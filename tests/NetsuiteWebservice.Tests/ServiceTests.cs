@@ -220,7 +220,7 @@ namespace NetsuiteWebservice.Tests
             writeSettingsDatabase(ESDWebServiceSettings.LOCALDBFOLDERPATH_TEMPLATE, "N");
             startProcess();
 
-            Assert.True(File.Exists(ESDWebServiceSettings.LOCALDBFOLDERPATH));
+            Assert.Equal("ACCOUNT<1>", readSetting("WebServiceNetsuiteAccount"));
             JObject status = getJson(HttpMethod.Get, "esd/data/webservice_status", noHeaders());
             Assert.Equal(1, (int)status["resultStatus"]);
         }
