@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
 using System.Text;
@@ -85,7 +84,15 @@ namespace NetsuiteWebservice
 
         public static Stream getUIAssetFile(string fileName)
         {
-            string assetFilePath = Directory.GetFiles(Path.Combine(UI_FOLDER_PATH, "assets")).FirstOrDefault(filePath => Path.GetFileName(filePath) == fileName);
+            string assetFilePath = null;
+            foreach (string filePath in Directory.GetFiles(Path.Combine(UI_FOLDER_PATH, "assets")))
+            {
+                if (Path.GetFileName(filePath) == fileName)
+                {
+                    assetFilePath = filePath;
+                    break;
+                }
+            }
 
             if (assetFilePath == null)
             {

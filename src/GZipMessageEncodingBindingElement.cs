@@ -42,12 +42,6 @@ namespace NetsuiteWebservice
             return innerBindingElement.GetProperty<T>(context) ?? base.GetProperty<T>(context);
         }
 
-        public override IChannelFactory<TChannel> BuildChannelFactory<TChannel>(BindingContext context)
-        {
-            context.BindingParameters.Add(this);
-            return context.BuildInnerChannelFactory<TChannel>();
-        }
-
         public override IChannelListener<TChannel> BuildChannelListener<TChannel>(BindingContext context)
         {
             context.BindingParameters.Add(this);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -68,8 +67,12 @@ namespace NetsuiteWebservice
                 {
                     webResponse = (HttpWebResponse)webRequest.GetResponse();
                 }
-                catch (WebException ex) when (ex.Response != null)
+                catch (WebException ex)
                 {
+                    if (ex.Response == null)
+                    {
+                        throw;
+                    }
                     webResponse = (HttpWebResponse)ex.Response;
                 }
 
@@ -112,7 +115,16 @@ namespace NetsuiteWebservice
         {
             string recordSetPaths = UtilsDataParserWebServiceJSON.evaluateJSONExpression(recordSetPathsExpression, requestParams, 0, 0, pageNumber) ?? "";
 
-            return recordSetPaths.Split(new string[] { RECORD_SET_PATHS_SEPARATOR }, StringSplitOptions.None).Select(recordSetPath => recordSetPath.Trim()).Where(recordSetPath => recordSetPath.Length > 0).ToList();
+            List<string> recordSetPathsList = new List<string>();
+            foreach (string recordSetPath in recordSetPaths.Split(new string[] { RECORD_SET_PATHS_SEPARATOR }, StringSplitOptions.None))
+            {
+                if (recordSetPath.Trim().Length > 0)
+                {
+                    recordSetPathsList.Add(recordSetPath.Trim());
+                }
+            }
+
+            return recordSetPathsList;
         }
 
         private static string createNonce(int length)
@@ -123,7 +135,13 @@ namespace NetsuiteWebservice
                 randomNumberGenerator.GetBytes(randomBytes);
             }
 
-            return new string(randomBytes.Select(randomByte => NONCE_CHARACTERS[randomByte % NONCE_CHARACTERS.Length]).ToArray());
+            char[] nonceCharacters = new char[length];
+            for (int i = 0; i < length; i++)
+            {
+                nonceCharacters[i] = NONCE_CHARACTERS[randomBytes[i] % NONCE_CHARACTERS.Length];
+            }
+
+            return new string(nonceCharacters);
         }
     }
 }
