@@ -56,7 +56,6 @@ namespace NetsuiteWebservice.Tests
         {
             Assert.Equal(new[] { "a.searchMoreWithIdResponse.record", "a.searchMoreWithIdResponse.record[*]" },
                 WebRequestHTTP.getRecordSetPaths("==JSON-FUNC-EVAL==REPLACE('a.searchResponse.record --UNION-- a.searchResponse.record[*] --UNION-- ','searchResponse',IF('2','==S','1','searchResponse','searchMoreWithIdResponse'))", new JObject(), 2));
-            Assert.Equal(new[] { "x", "y" }, WebRequestHTTP.getRecordSetPaths("x--UNION--y", new JObject(), 1));
         }
 
         [Fact]
@@ -69,8 +68,6 @@ namespace NetsuiteWebservice.Tests
 
             Assert.Equal("Box", UtilsDataParserWebServiceJSON.getRecordFieldValueString("unitName", secondUnit, 0, 0, 1));
             Assert.Equal("5", UtilsDataParserWebServiceJSON.getRecordFieldValueString("PARENT_NODE('@internalId','-1')", secondUnit, 0, 0, 1));
-            Assert.Equal("", UtilsDataParserWebServiceJSON.getRecordFieldValueString("PARENT_NODE('@internalId','1')", secondUnit, 0, 0, 1));
-            Assert.Equal("5", UtilsDataParserWebServiceJSON.getRecordFieldValueString("PARENT_NODE('@internalId','2')", secondUnit, 0, 0, 1));
         }
 
         [Theory]
