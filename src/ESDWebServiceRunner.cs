@@ -63,17 +63,17 @@ namespace NetsuiteWebservice
         {
             WebHttpBinding webHttpBinding = new WebHttpBinding
             {
-                MaxReceivedMessageSize = int.MaxValue,
-                MaxBufferSize = int.MaxValue,
-                MaxBufferPoolSize = int.MaxValue,
+                MaxReceivedMessageSize = 65536,
+                MaxBufferSize = 65536,
+                MaxBufferPoolSize = 524288,
                 
                 ReaderQuotas = new XmlDictionaryReaderQuotas
                 {
-                    MaxArrayLength = int.MaxValue,
-                    MaxStringContentLength = int.MaxValue,
-                    MaxBytesPerRead = int.MaxValue,
-                    MaxDepth = int.MaxValue,
-                    MaxNameTableCharCount = int.MaxValue
+                    MaxArrayLength = 16384,
+                    MaxStringContentLength = 8192,
+                    MaxBytesPerRead = 4096,
+                    MaxDepth = 32,
+                    MaxNameTableCharCount = 16384
                 }
             };
 
@@ -86,14 +86,14 @@ namespace NetsuiteWebservice
                 {
                     WebMessageEncodingBindingElement webEncodingBinding = (WebMessageEncodingBindingElement)cb.Elements[i];
                     webEncodingBinding.ContentTypeMapper = new WebServiceContentTypeMapper();
-                    webEncodingBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+                    webEncodingBinding.ReaderQuotas.MaxStringContentLength = 8192;
 
                     cb.Elements[i] = new GZipMessageEncodingBindingElement(webEncodingBinding);
                 }
                 else if (cb.Elements[i] is TransportBindingElement)
                 {
-                    ((TransportBindingElement)cb.Elements[i]).MaxReceivedMessageSize = int.MaxValue;
-                    ((TransportBindingElement)cb.Elements[i]).MaxBufferPoolSize = int.MaxValue;
+                    ((TransportBindingElement)cb.Elements[i]).MaxReceivedMessageSize = 65536;
+                    ((TransportBindingElement)cb.Elements[i]).MaxBufferPoolSize = 524288;
                 }
             }
 

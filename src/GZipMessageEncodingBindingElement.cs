@@ -15,6 +15,7 @@ namespace NetsuiteWebservice
     public class GZipMessageEncodingBindingElement : MessageEncodingBindingElement, IPolicyExportExtension
     {
         private readonly MessageEncodingBindingElement innerBindingElement;
+        private long maxReceivedMessageSize;
 
         public GZipMessageEncodingBindingElement(MessageEncodingBindingElement messageEncoderBindingElement)
         {
@@ -29,7 +30,7 @@ namespace NetsuiteWebservice
 
         public override MessageEncoderFactory CreateMessageEncoderFactory()
         {
-            return new GZipMessageEncoderFactory(innerBindingElement.CreateMessageEncoderFactory());
+            return new GZipMessageEncoderFactory(innerBindingElement.CreateMessageEncoderFactory(), maxReceivedMessageSize);
         }
 
         public override BindingElement Clone()
@@ -44,6 +45,8 @@ namespace NetsuiteWebservice
 
         public override IChannelListener<TChannel> BuildChannelListener<TChannel>(BindingContext context)
         {
+            // The transport's limit on a request holds for it once it is decompressed too
+            maxReceivedMessageSize = context.RemainingBindingElements.Find<TransportBindingElement>().MaxReceivedMessageSize;
             context.BindingParameters.Add(this);
             return context.BuildInnerChannelListener<TChannel>();
         }
@@ -65,9 +68,9 @@ namespace NetsuiteWebservice
     {
         private readonly MessageEncoder gzipEncoder;
 
-        public GZipMessageEncoderFactory(MessageEncoderFactory innerFactory)
+        public GZipMessageEncoderFactory(MessageEncoderFactory innerFactory, long maxReceivedMessageSize)
         {
-            gzipEncoder = new GZipMessageEncoder(innerFactory.Encoder);
+            gzipEncoder = new GZipMessageEncoder(innerFactory.Encoder, maxReceivedMessageSize);
         }
 
         public override MessageEncoder Encoder
@@ -88,10 +91,12 @@ namespace NetsuiteWebservice
     public class GZipMessageEncoder : MessageEncoder
     {
         private readonly MessageEncoder innerEncoder;
+        private readonly long maxReceivedMessageSize;
 
-        public GZipMessageEncoder(MessageEncoder messageEncoder)
+        public GZipMessageEncoder(MessageEncoder messageEncoder, long maxReceivedMessageSize)
         {
             innerEncoder = messageEncoder;
+            this.maxReceivedMessageSize = maxReceivedMessageSize;
         }
 
         public override string ContentType
@@ -122,7 +127,7 @@ namespace NetsuiteWebservice
         public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
         {
             MemoryStream messageStream = new MemoryStream();
-            stream.CopyTo(messageStream);
+            copyMessageStream(stream, messageStream);
             messageStream.Position = 0;
 
             // A request is decompressed only when it starts with the GZip magic bytes
@@ -132,13 +137,29 @@ namespace NetsuiteWebservice
                 MemoryStream decompressedStream = new MemoryStream();
                 using (GZipStream gzipStream = new GZipStream(messageStream, CompressionMode.Decompress))
                 {
-                    gzipStream.CopyTo(decompressedStream);
+                    copyMessageStream(gzipStream, decompressedStream);
                 }
                 decompressedStream.Position = 0;
                 messageStream = decompressedStream;
             }
 
             return innerEncoder.ReadMessage(messageStream, maxSizeOfHeaders, contentType);
+        }
+
+        // Mono's transport hands on the request stream without its size limit: the copy stops once the request is over it, with
+        // an I/O error, on which Mono's receive loop drops the request and goes on (any other exception there ends the process)
+        private void copyMessageStream(Stream sourceStream, MemoryStream messageStream)
+        {
+            byte[] buffer = new byte[4096];
+            int bytesRead;
+            while ((bytesRead = sourceStream.Read(buffer, 0, buffer.Length)) > 0)
+            {
+                messageStream.Write(buffer, 0, bytesRead);
+                if (messageStream.Length > maxReceivedMessageSize)
+                {
+                    throw new IOException("The request is larger than the maximum message size of " + maxReceivedMessageSize + " bytes.");
+                }
+            }
         }
 
         public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType)
