@@ -105,7 +105,7 @@ namespace NetsuiteWebservice
     {
         public override WebContentFormat GetMessageFormatForContentType(string contentType)
         {
-            if (contentType == "text/plain")
+            if (contentType.Trim().ToLower().StartsWith("text/plain"))
             {
                 return WebContentFormat.Raw;
             }

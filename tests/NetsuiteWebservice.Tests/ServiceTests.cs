@@ -193,9 +193,9 @@ namespace NetsuiteWebservice.Tests
             }
         }
 
-        private JObject getJson(HttpMethod method, string path, Dictionary<string, string> headers, string body = null)
+        private JObject getJson(HttpMethod method, string path, Dictionary<string, string> headers, string body = null, string contentType = "application/x-www-form-urlencoded")
         {
-            HttpResponseMessage response = send(method, path, headers, body);
+            HttpResponseMessage response = send(method, path, headers, body, contentType);
             Assert.Contains("gzip", response.Content.Headers.ContentEncoding);
             using (StreamReader reader = new StreamReader(new GZipStream(response.Content.ReadAsStreamAsync().Result, CompressionMode.Decompress)))
             {
@@ -279,6 +279,10 @@ namespace NetsuiteWebservice.Tests
             Assert.Equal("A2", readSetting("WebServiceNetsuiteAccount"));
             Assert.Equal("NZD", readSetting("SystemCurrencyCode"));
             Assert.Equal("newSecret", readSetting("WebServicePass"));
+
+            // A plain text body whose content type names its charset is read as the form too
+            Assert.Equal(1, (int)getJson(HttpMethod.Post, "ui/settings", header("Authorization", "Basic " + newCredentials), settingsForm + "&webServiceNetsuiteAccount=A3&password=", "text/plain")["resultStatus"]);
+            Assert.Equal("A3", readSetting("WebServiceNetsuiteAccount"));
         }
 
         [Fact]
