@@ -215,7 +215,7 @@ namespace NetsuiteWebservice
                         ESDocument.message = "";
                         ESDocument.resultStatus = 1;
 
-                        eSDocumentConfigs.Add("dataFields", "keySellUnitIDs,keyProductID,productCode,keySellUnitID");
+                        ESDocument.configs.Add("dataFields", "keySellUnitIDs,keyProductID,productCode,keySellUnitID");
                     }
                     else
                     {
@@ -2831,12 +2831,12 @@ namespace NetsuiteWebservice
 
             try
             {
-                var settings = new JsonSerializer
+                var settings = new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                     MissingMemberHandling = MissingMemberHandling.Ignore
                 };
-                resultJsonValue = Newtonsoft.Json.JsonConvert.SerializeObject(esDocument);
+                resultJsonValue = Newtonsoft.Json.JsonConvert.SerializeObject(esDocument, settings);
             }
             catch (Exception ex)
             {

@@ -12,7 +12,7 @@ namespace NetsuiteWebservice
         public static string WEBSERVICE_URL = "http://localhost";
         public static readonly string WEBSERVICE_URL_DIRECTORY = "esd";
         public static readonly string WEBSERVICE_UI_URL_DIRECTORY = "ui";
-        public static string WEBSERVICE_DATE_LOG_FORMAT = "dd/MM/yyyy hh:mm:ss";
+        public static string WEBSERVICE_DATE_LOG_FORMAT = "dd/MM/yyyy HH:mm:ss";
         public const string WEB_SERVICE_COOKIE_NAME = "netsuitea";
         
         public static string WEB_SERVICE_NETSUITE_URL_DOMAIN = "https://suitetalk.api.netsuite.com/services/NetSuitePort_2021_1";

@@ -4,7 +4,7 @@ CREATE TABLE settings (
     WebServiceUser TEXT NOT NULL DEFAULT '',
     WebServicePass TEXT NOT NULL DEFAULT '',
     RequireAuthentication TEXT NOT NULL DEFAULT 'N',
-    WebServiceLogDateFormat TEXT NOT NULL DEFAULT 'dd/MM/yyyy hh:mm:ss',
+    WebServiceLogDateFormat TEXT NOT NULL DEFAULT 'dd/MM/yyyy HH:mm:ss',
     WebServiceNetsuiteURL TEXT NOT NULL DEFAULT 'https://suitetalk.api.netsuite.com/services/NetSuitePort_2021_1',
     WebServiceNetsuiteAPIVersion TEXT NOT NULL DEFAULT '2021_1',
     WebServiceNetsuiteAccount TEXT NOT NULL DEFAULT '',
