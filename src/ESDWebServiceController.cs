@@ -69,26 +69,26 @@ namespace NetsuiteWebservice
             try
             {
                 // Get sell units
-                ESDocument getSellUnitESDocument = getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
+                ESDocument pricingStepESDocument = getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
 
-                if (getSellUnitESDocument.resultStatus != 1)
+                if (pricingStepESDocument.resultStatus != 1)
                 {
                     resultStatus = false;
-                    customerAccountPricingESDocument.message = getSellUnitESDocument.message;
-                    customerAccountPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                    customerAccountPricingESDocument.message = pricingStepESDocument.message;
+                    customerAccountPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                 }
 
                 // Get products and prices
                 if (resultStatus)
                 {
                     pricingProcessStep = "Product Base Pricing";
-                    getSellUnitESDocument = getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
+                    pricingStepESDocument = getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
 
-                    if (getSellUnitESDocument.resultStatus != 1)
+                    if (pricingStepESDocument.resultStatus != 1)
                     {
                         resultStatus = false;
-                        customerAccountPricingESDocument.message = getSellUnitESDocument.message;
-                        customerAccountPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                        customerAccountPricingESDocument.message = pricingStepESDocument.message;
+                        customerAccountPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                     }
                 }
 
@@ -110,13 +110,13 @@ namespace NetsuiteWebservice
                 if (resultStatus)
                 {
                     pricingProcessStep = "Product Price Level Pricing";
-                    getSellUnitESDocument = this.getProductPriceLevelPricing(priceLevelESDocument, productsKeysWithBasePrices, sellUnitTypeBaseUnits, sellUnitRecords, false, true, contractPriceLevelsMatcherRegex, out productPriceLevelPrices, out productPriceLevelQuantityPrices);
+                    pricingStepESDocument = this.getProductPriceLevelPricing(priceLevelESDocument, productsKeysWithBasePrices, sellUnitTypeBaseUnits, sellUnitRecords, false, true, contractPriceLevelsMatcherRegex, out productPriceLevelPrices, out productPriceLevelQuantityPrices);
 
-                    if (getSellUnitESDocument.resultStatus != 1)
+                    if (pricingStepESDocument.resultStatus != 1)
                     {
                         resultStatus = false;
-                        customerAccountPricingESDocument.message = getSellUnitESDocument.message;
-                        customerAccountPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                        customerAccountPricingESDocument.message = pricingStepESDocument.message;
+                        customerAccountPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                     }
                 }
 
@@ -126,9 +126,9 @@ namespace NetsuiteWebservice
                     pricingProcessStep = "Product Customer Acccount Pricing";
 
                     List<ESDRecordPrice> customerAccountPriceRecords;
-                    getSellUnitESDocument = getCustomerAccountsProductPrices(priceLevelESDocument, contractPriceLevelsMatcherRegex, productsKeysWithBasePrices, productPriceLevelPrices, productPriceLevelQuantityPrices, productPricingGroups, out customerAccountPriceRecords, out customerAccountPriceGroups);
+                    pricingStepESDocument = getCustomerAccountsProductPrices(priceLevelESDocument, contractPriceLevelsMatcherRegex, productsKeysWithBasePrices, productPriceLevelPrices, productPriceLevelQuantityPrices, productPricingGroups, out customerAccountPriceRecords, out customerAccountPriceGroups);
 
-                    if (getSellUnitESDocument.resultStatus == 1)
+                    if (pricingStepESDocument.resultStatus == 1)
                     {
                         // Build ESD object
                         customerAccountPricingESDocument.priceGroups = new Dictionary<string, string[]>();
@@ -150,8 +150,8 @@ namespace NetsuiteWebservice
                     else
                     {
                         resultStatus = false;
-                        customerAccountPricingESDocument.message = getSellUnitESDocument.message;
-                        customerAccountPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                        customerAccountPricingESDocument.message = pricingStepESDocument.message;
+                        customerAccountPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                     }
                 }
             }
@@ -179,7 +179,7 @@ namespace NetsuiteWebservice
             ESDWebServiceConstants.outputConsoleMessage(26, 1, "");
 
             Dictionary<string, string> eSDocumentConfigs = new Dictionary<string, string>();
-            ESDocumentProduct ESDocument = new ESDocumentProduct(3, ESDWebServiceConstants.getESDocumentMessage(26, 3), new ESDRecordProduct[0], eSDocumentConfigs);
+            ESDocumentProduct productSellUnitsESDocument = new ESDocumentProduct(3, ESDWebServiceConstants.getESDocumentMessage(26, 3), new ESDRecordProduct[0], eSDocumentConfigs);
 
             Dictionary<string, ESDRecordPrice> productsKeysWithBasePrices = null;
             Dictionary<string, List<string>> productPricingGroups = null;
@@ -194,28 +194,28 @@ namespace NetsuiteWebservice
             try
             {
                 // Get sell units
-                var getSellUnitESDocument = this.getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
+                ESDocument pricingStepESDocument = this.getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
 
-                if (getSellUnitESDocument.resultStatus != 1)
+                if (pricingStepESDocument.resultStatus != 1)
                 {
                     resultStatus = false;
-                    ESDocument.message = getSellUnitESDocument.message;
-                    ESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                    productSellUnitsESDocument.message = pricingStepESDocument.message;
+                    productSellUnitsESDocument.resultStatus = pricingStepESDocument.resultStatus;
                 }
 
                 // Get products and prices
                 if (resultStatus)
                 {
                     pricingProcessStep = "Product Base Pricing";
-                    ESDocument = this.getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
+                    productSellUnitsESDocument = this.getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
 
-                    if (ESDocument.resultStatus == 1)
+                    if (productSellUnitsESDocument.resultStatus == 1)
                     {
-                        ESDocument.totalDataRecords = ESDocument.dataRecords.Length;
-                        ESDocument.message = "";
-                        ESDocument.resultStatus = 1;
+                        productSellUnitsESDocument.totalDataRecords = productSellUnitsESDocument.dataRecords.Length;
+                        productSellUnitsESDocument.message = "";
+                        productSellUnitsESDocument.resultStatus = 1;
 
-                        ESDocument.configs.Add("dataFields", "keySellUnitIDs,keyProductID,productCode,keySellUnitID");
+                        productSellUnitsESDocument.configs.Add("dataFields", "keySellUnitIDs,keyProductID,productCode,keySellUnitID");
                     }
                     else
                     {
@@ -225,13 +225,13 @@ namespace NetsuiteWebservice
             }
             catch (Exception ex)
             {
-                ESDocument.message = "An exception occurred while trying to get " + pricingProcessStep + " data. Technical error: " + ex.Message;
-                ESDocument.resultStatus = 10;
+                productSellUnitsESDocument.message = "An exception occurred while trying to get " + pricingProcessStep + " data. Technical error: " + ex.Message;
+                productSellUnitsESDocument.resultStatus = 10;
             }
 
-            ESDWebServiceConstants.outputConsoleMessage(26, 2, ESDocument.message);
+            ESDWebServiceConstants.outputConsoleMessage(26, 2, productSellUnitsESDocument.message);
 
-            return serializeESDocument(ESDocument);
+            return serializeESDocument(productSellUnitsESDocument);
         }
         // PriceLevels ESD
         public Message getPriceLevels(string contractPriceLevelsMatcherRegex)
@@ -244,15 +244,15 @@ namespace NetsuiteWebservice
             ESDWebServiceConstants.outputConsoleMessage(33, 1, "");
 
             Dictionary<string, string> eSDocumentConfigs = new Dictionary<string, string>();
-            ESDocumentCategory ESDocument = new ESDocumentCategory(3, ESDWebServiceConstants.getESDocumentMessage(33, 3), new ESDRecordCategory[0], eSDocumentConfigs);
+            ESDocumentCategory categoriesESDocument = new ESDocumentCategory(3, ESDWebServiceConstants.getESDocumentMessage(33, 3), new ESDRecordCategory[0], eSDocumentConfigs);
 
             List<ESDRecordCategory> categoryRecords;
             Dictionary<string, List<string>> categoryProductRecords;
-            var getCategories = this.getCategoryRecords(out categoryRecords);
-            if (getCategories.resultStatus == 1)
+            ESDocument categoryRecordsESDocument = this.getCategoryRecords(out categoryRecords);
+            if (categoryRecordsESDocument.resultStatus == 1)
             {
-                var getCategoryProducts = this.getCategoryProductRecords(out categoryProductRecords);
-                if (getCategoryProducts.resultStatus == 1)
+                ESDocument categoryProductRecordsESDocument = this.getCategoryProductRecords(out categoryProductRecords);
+                if (categoryProductRecordsESDocument.resultStatus == 1)
                 {
                     foreach (ESDRecordCategory categoryRecord in categoryRecords)
                     {
@@ -266,26 +266,26 @@ namespace NetsuiteWebservice
                         }
                     }
 
-                    ESDocument.dataRecords = categoryRecords.ToArray();
-                    ESDocument.totalDataRecords = ESDocument.dataRecords.Length;
-                    ESDocument.resultStatus = 1;
-                    ESDocument.message = ESDWebServiceConstants.getESDocumentMessage(33, 1);
+                    categoriesESDocument.dataRecords = categoryRecords.ToArray();
+                    categoriesESDocument.totalDataRecords = categoriesESDocument.dataRecords.Length;
+                    categoriesESDocument.resultStatus = 1;
+                    categoriesESDocument.message = ESDWebServiceConstants.getESDocumentMessage(33, 1);
 
                     eSDocumentConfigs.Add("dataFields", "keyCategoryID,categoryCode,name,metaTitle,keyCategoryParentID,keyProductIDs");
                 }
                 else
                 {
-                    ESDocument.message = getCategoryProducts.message;
-                    ESDocument.resultStatus = getCategoryProducts.resultStatus;
+                    categoriesESDocument.message = categoryProductRecordsESDocument.message;
+                    categoriesESDocument.resultStatus = categoryProductRecordsESDocument.resultStatus;
                 }
             }
             else
             {
-                ESDocument.message = getCategories.message;
-                ESDocument.resultStatus = getCategories.resultStatus;
+                categoriesESDocument.message = categoryRecordsESDocument.message;
+                categoriesESDocument.resultStatus = categoryRecordsESDocument.resultStatus;
             }
 
-            return serializeESDocument(ESDocument);
+            return serializeESDocument(categoriesESDocument);
         }
         // ProductCombinations ESD
         public Message getProductCombinations()
@@ -293,47 +293,47 @@ namespace NetsuiteWebservice
             ESDWebServiceConstants.outputConsoleMessage(34, 1, "");
 
             Dictionary<string, string> eSDocumentConfigs = new Dictionary<string, string>();
-            ESDocumentProductCombination ESDocument = new ESDocumentProductCombination(3, ESDWebServiceConstants.getESDocumentMessage(34, 3), new ESDRecordProductCombinationParent[0], new ESDRecordCombinationProfile[0], eSDocumentConfigs);
+            ESDocumentProductCombination productCombinationsESDocument = new ESDocumentProductCombination(3, ESDWebServiceConstants.getESDocumentMessage(34, 3), new ESDRecordProductCombinationParent[0], new ESDRecordCombinationProfile[0], eSDocumentConfigs);
 
             Dictionary<string, ESDRecordCombinationProfileField> combinationProfileFields = null;
             Dictionary<string, ESDRecordProductCombinationParent> parentCombinationProducts;
             Dictionary<string, ESDRecordCombinationProfile> combinationProfiles;
-            var getCombinationProfileFields = this.getCombinationProfileFields(out combinationProfileFields);
-            if (getCombinationProfileFields.resultStatus == 1)
+            ESDocument combinationProfileFieldsESDocument = this.getCombinationProfileFields(out combinationProfileFields);
+            if (combinationProfileFieldsESDocument.resultStatus == 1)
             {
-                var getCombinationParentProductRecords = this.getCombinationParentProductRecords(combinationProfileFields, out parentCombinationProducts, out combinationProfiles);
-                if (getCombinationParentProductRecords.resultStatus == 1)
+                ESDocument combinationParentProductRecordsESDocument = this.getCombinationParentProductRecords(combinationProfileFields, out parentCombinationProducts, out combinationProfiles);
+                if (combinationParentProductRecordsESDocument.resultStatus == 1)
                 {
-                    var getCombinationChildProductRecords = this.getCombinationChildProductRecords(combinationProfileFields, parentCombinationProducts);
-                    if (getCombinationChildProductRecords.resultStatus == 1)
+                    ESDocument combinationChildProductRecordsESDocument = this.getCombinationChildProductRecords(combinationProfileFields, parentCombinationProducts);
+                    if (combinationChildProductRecordsESDocument.resultStatus == 1)
                     {
-                        ESDocument.combinationProfiles = combinationProfiles.Values.ToArray();
-                        ESDocument.dataRecords = parentCombinationProducts.Values.ToArray();
-                        ESDocument.totalDataRecords = ESDocument.dataRecords.Length;
-                        ESDocument.resultStatus = 1;
-                        ESDocument.message = ESDWebServiceConstants.getESDocumentMessage(34, 1);
+                        productCombinationsESDocument.combinationProfiles = combinationProfiles.Values.ToArray();
+                        productCombinationsESDocument.dataRecords = parentCombinationProducts.Values.ToArray();
+                        productCombinationsESDocument.totalDataRecords = productCombinationsESDocument.dataRecords.Length;
+                        productCombinationsESDocument.resultStatus = 1;
+                        productCombinationsESDocument.message = ESDWebServiceConstants.getESDocumentMessage(34, 1);
 
                         eSDocumentConfigs.Add("dataFields", "");
                     }
                     else
                     {
-                        ESDocument.message = getCombinationChildProductRecords.message;
-                        ESDocument.resultStatus = getCombinationChildProductRecords.resultStatus;
+                        productCombinationsESDocument.message = combinationChildProductRecordsESDocument.message;
+                        productCombinationsESDocument.resultStatus = combinationChildProductRecordsESDocument.resultStatus;
                     }
                 }
                 else
                 {
-                    ESDocument.message = getCombinationParentProductRecords.message;
-                    ESDocument.resultStatus = getCombinationParentProductRecords.resultStatus;
+                    productCombinationsESDocument.message = combinationParentProductRecordsESDocument.message;
+                    productCombinationsESDocument.resultStatus = combinationParentProductRecordsESDocument.resultStatus;
                 }
             }
             else
             {
-                ESDocument.message = getCombinationProfileFields.message;
-                ESDocument.resultStatus = getCombinationProfileFields.resultStatus;
+                productCombinationsESDocument.message = combinationProfileFieldsESDocument.message;
+                productCombinationsESDocument.resultStatus = combinationProfileFieldsESDocument.resultStatus;
             }
 
-            return serializeESDocument(ESDocument);
+            return serializeESDocument(productCombinationsESDocument);
         }
         // PRIVATE METHODS
         // Pricing ESD - Customer Account pricing
@@ -1053,26 +1053,26 @@ namespace NetsuiteWebservice
             try
             {
                 // Get sell units
-                ESDocument getSellUnitESDocument = this.getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
+                ESDocument pricingStepESDocument = this.getSellUnitsDocument(out sellUnitTypeBaseUnits, out sellUnitRecords, out sellUnitTypeUnitLists);
 
-                if (getSellUnitESDocument.resultStatus != 1)
+                if (pricingStepESDocument.resultStatus != 1)
                 {
                     resultStatus = false;
-                    priceLevelPricingESDocument.message = getSellUnitESDocument.message;
-                    priceLevelPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                    priceLevelPricingESDocument.message = pricingStepESDocument.message;
+                    priceLevelPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                 }
 
                 // Get products and prices
                 if (resultStatus)
                 {
                     pricingProcessStep = "Product Base Pricing";
-                    getSellUnitESDocument = this.getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
+                    pricingStepESDocument = this.getProductsForPricing(sellUnitTypeBaseUnits, sellUnitRecords, sellUnitTypeUnitLists, out productsKeysWithBasePrices, out productPricingGroups);
 
-                    if (getSellUnitESDocument.resultStatus != 1)
+                    if (pricingStepESDocument.resultStatus != 1)
                     {
                         resultStatus = false;
-                        priceLevelPricingESDocument.message = getSellUnitESDocument.message;
-                        priceLevelPricingESDocument.resultStatus = getSellUnitESDocument.resultStatus;
+                        priceLevelPricingESDocument.message = pricingStepESDocument.message;
+                        priceLevelPricingESDocument.resultStatus = pricingStepESDocument.resultStatus;
                     }
                 }
 
