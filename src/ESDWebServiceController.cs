@@ -870,7 +870,8 @@ namespace NetsuiteWebservice
 
             string clpKeyProductsItemValue = "";
             bool jsonExportItemProcessStatus = true;
-            int nodeExportItemPageSize = 1000;JObject webServiceExportRequestParams = null;
+            int nodeExportItemPageSize = 1000;
+            JObject webServiceExportRequestParams = null;
 
             try
             {
