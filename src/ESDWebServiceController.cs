@@ -1128,7 +1128,7 @@ namespace NetsuiteWebservice
             bool jsonExportItemProcessStatus = true;
             int nodeExportItemPageSize = 1000;
 
-            Dictionary<string, int> contractCustomerAccountPriceRulesCountByPriceLevelID = new Dictionary<string, int>();
+            Dictionary<string, int> priceRecordsCountByPriceLevelID = new Dictionary<string, int>();
             JObject webServiceExportRequestParams = null;
 
             productPriceLevelPrices = new Dictionary<Tuple<string, string, decimal>, ESDRecordPrice>();
@@ -1336,13 +1336,13 @@ namespace NetsuiteWebservice
                                                 priceRecords.Add(priceRecord);
 
                                                 int currentRecordCount;
-                                                if (contractCustomerAccountPriceRulesCountByPriceLevelID.TryGetValue(productBasePriceLevelID, out currentRecordCount))
+                                                if (priceRecordsCountByPriceLevelID.TryGetValue(productBasePriceLevelID, out currentRecordCount))
                                                 {
-                                                    contractCustomerAccountPriceRulesCountByPriceLevelID[productBasePriceLevelID] = currentRecordCount + 1;
+                                                    priceRecordsCountByPriceLevelID[productBasePriceLevelID] = currentRecordCount + 1;
                                                 }
                                                 else
                                                 {
-                                                    contractCustomerAccountPriceRulesCountByPriceLevelID[productBasePriceLevelID] = 1;
+                                                    priceRecordsCountByPriceLevelID[productBasePriceLevelID] = 1;
                                                 }
                                             }
                                         }
@@ -1398,13 +1398,13 @@ namespace NetsuiteWebservice
 
                                         // Adjust counter for common pricing storage at bottom
                                         int currentRecordCount;
-                                        if (contractCustomerAccountPriceRulesCountByPriceLevelID.TryGetValue(cloneRecord.keyPriceLevelID, out currentRecordCount))
+                                        if (priceRecordsCountByPriceLevelID.TryGetValue(cloneRecord.keyPriceLevelID, out currentRecordCount))
                                         {
-                                            contractCustomerAccountPriceRulesCountByPriceLevelID[cloneRecord.keyPriceLevelID] = currentRecordCount + 1;
+                                            priceRecordsCountByPriceLevelID[cloneRecord.keyPriceLevelID] = currentRecordCount + 1;
                                         }
                                         else
                                         {
-                                            contractCustomerAccountPriceRulesCountByPriceLevelID[cloneRecord.keyPriceLevelID] = 1;
+                                            priceRecordsCountByPriceLevelID[cloneRecord.keyPriceLevelID] = 1;
                                         }
                                     }
                                 }
@@ -1424,13 +1424,13 @@ namespace NetsuiteWebservice
                             priceRecords.Add(basePrice);
 
                             int currentRecordCount;
-                            if (contractCustomerAccountPriceRulesCountByPriceLevelID.TryGetValue(basePrice.keyPriceLevelID, out currentRecordCount))
+                            if (priceRecordsCountByPriceLevelID.TryGetValue(basePrice.keyPriceLevelID, out currentRecordCount))
                             {
-                                contractCustomerAccountPriceRulesCountByPriceLevelID[basePrice.keyPriceLevelID] = currentRecordCount + 1;
+                                priceRecordsCountByPriceLevelID[basePrice.keyPriceLevelID] = currentRecordCount + 1;
                             }
                             else
                             {
-                                contractCustomerAccountPriceRulesCountByPriceLevelID[basePrice.keyPriceLevelID] = 1;
+                                priceRecordsCountByPriceLevelID[basePrice.keyPriceLevelID] = 1;
                             }
                         }
                     }
@@ -1438,7 +1438,7 @@ namespace NetsuiteWebservice
                     foreach (ESDRecordPriceLevel priceLevel in priceLevelsESDocument.dataRecords)
                     {
                         int recordCount = 0;
-                        contractCustomerAccountPriceRulesCountByPriceLevelID.TryGetValue(priceLevel.keyPriceLevelID, out recordCount);
+                        priceRecordsCountByPriceLevelID.TryGetValue(priceLevel.keyPriceLevelID, out recordCount);
                         ESDWebServiceConstants.outputConsoleMessage(22, 5, "Price level '" + priceLevel.label + "' price records count: " + recordCount);
                     }
 
