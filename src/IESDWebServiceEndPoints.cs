@@ -19,8 +19,6 @@ using CommonServiceLocator;
 using System.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
-using System.ServiceModel.Description;
-using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
 using System.ServiceModel.Security;
 
