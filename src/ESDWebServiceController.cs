@@ -2847,7 +2847,7 @@ namespace NetsuiteWebservice
             MemoryStream memoryStreamResponse = new MemoryStream(new UTF8Encoding().GetBytes(resultJsonValue));
             memoryStreamResponse.Position = 0;
 
-            Message responseMessage = Message.CreateMessage(MessageVersion.None, null, JsonReaderWriterFactory.CreateJsonReader(memoryStreamResponse.ToArray(), System.Xml.XmlDictionaryReaderQuotas.Max));
+            Message responseMessage = Message.CreateMessage(MessageVersion.None, null, JsonReaderWriterFactory.CreateJsonReader(memoryStreamResponse, System.Xml.XmlDictionaryReaderQuotas.Max));
             responseMessage.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
             HttpResponseMessageProperty responseMessageProperty = new HttpResponseMessageProperty();
             responseMessageProperty.Headers.Add(WebOperationContext.Current.OutgoingResponse.Headers);
